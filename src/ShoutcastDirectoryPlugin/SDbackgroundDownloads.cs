@@ -54,6 +54,7 @@ namespace ShoutcastDirectoryPlugin
                 m_WebClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                 m_WebClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(DownloadDataCompletedCompleted);
                 m_WebClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompletedCompleted);
+                m_WebClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChanged);
             }
             catch(Exception be)
             {
@@ -635,6 +636,12 @@ namespace ShoutcastDirectoryPlugin
         {
             get { return textBoxStream.Text; }
             set { textBoxStream.Text = value; }
+        }
+
+        public string UserAgent
+        {
+            get { return tbUserAgent.Text; }
+            set { tbUserAgent.Text = value; }
         }
 
     };

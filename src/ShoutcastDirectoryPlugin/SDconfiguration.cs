@@ -87,6 +87,12 @@ namespace ShoutcastDirectoryPlugin
       get { return m_StreamAppend; }
       set { m_StreamAppend = value; }
     }
+
+    static public string UserAgent
+    {
+      get { return m_UserAgent; }
+      set { m_UserAgent = value; }
+    }
     #endregion
 
     #region Methods
