@@ -27,8 +27,10 @@ namespace HostRunner
     public static void Run(Assembly aPlugin, string aSettingsFolder, bool aSetup)
     {
       Config.SetFolder(Config.Dir.Config, Directory.CreateDirectory(aSettingsFolder).FullName);
-      Config.SetFolder(Config.Dir.Language, Path.GetDirectoryName(aPlugin.Location));
-      Config.SetFolder(Config.Dir.Skin, Path.GetDirectoryName(aPlugin.Location));
+      // the plug-in's own folder: CodeBase, as the assembly itself may run from a shadow copy
+      string pluginFolder = Path.GetDirectoryName(new Uri(aPlugin.CodeBase).LocalPath);
+      Config.SetFolder(Config.Dir.Language, pluginFolder);
+      Config.SetFolder(Config.Dir.Skin, pluginFolder);
       Type type = aPlugin.GetTypes().First(t => typeof(GUIWindow).IsAssignableFrom(t) && typeof(ISetupForm).IsAssignableFrom(t));
       ISetupForm plugin = (ISetupForm)Activator.CreateInstance(type);
       if (aSetup)

@@ -1,0 +1,55 @@
+using System.Threading;
+using MediaPortal.Player;
+using Xunit;
+
+namespace ShoutcastDirectoryPlugin.Tests
+{
+  /// <summary>
+  /// The loaders against the directory server: what they send, and a request the server refuses.
+  /// </summary>
+  public class LoaderTests
+  {
+    public LoaderTests()
+    {
+      TestHost.WriteSettings(false);
+      SDconfiguration.ReadConfiguration();
+    }
+
+    private static void Wait(SDbackGroundLoader aLoader)
+    {
+      while (aLoader.IsDownloading)
+      {
+        Thread.Sleep(10);
+      }
+    }
+
+    [Fact]
+    public void AStoredUserAgentIsSentAsItIsAndRandomizeSendsAGeneratedOne()
+    {
+      SDgenre genre = new SDgenre("Pop");
+      SDconfiguration.UserAgent = "TestAgent/1.0";
+      genre.DownloadStations();
+      Wait(genre);
+      genre.ExecuteLastDownload();
+      Wait(genre);
+      Assert.Equal("TestAgent/1.0", TestHost.Server.LastUserAgent);
+      Assert.Equal(3, genre.StationList.Count);
+
+      SDconfiguration.UserAgent = "randomize";
+      genre.ExecuteLastDownload();
+      Wait(genre);
+      Assert.Matches(@"^(Opera|Lynx|iCab|Mozilla/[45]\.0) (\[[a-z]+\] )?\(", TestHost.Server.LastUserAgent);
+    }
+
+    [Fact]
+    public void AnUnknownStationPlaysNothing()
+    {
+      string playing = g_Player.CurrentFile;
+      SDstation station = new SDstation("Nowhere", "9999", "128");
+      station.DownloadPlaylist();
+      Wait(station);
+      Assert.Equal(playing, g_Player.CurrentFile);
+      Assert.DoesNotContain("9999", playing ?? "");
+    }
+  }
+}
