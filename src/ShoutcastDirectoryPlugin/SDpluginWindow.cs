@@ -270,7 +270,7 @@ namespace ShoutcastDirectoryPlugin
       lblListeners.Label = CMultiLanguage.ListenersLabel + aStation.Listeners;
       lblTrack.Label = CMultiLanguage.TrackLabel + aStation.Track;
       aStation.DownloadPlaylist();
-      WaitForDownload(aStation, "");
+      WaitForDownload(aStation, CMultiLanguage.GrabPlaylistFailed);
     }
 
     private void Search()
