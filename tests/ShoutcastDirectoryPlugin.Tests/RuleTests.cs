@@ -42,9 +42,9 @@ namespace ShoutcastDirectoryPlugin.Tests
     [Fact]
     public void SearchesLeadTheGenresAlsoDownwards()
     {
-      List<SDgenre> genres = new List<SDgenre> { new SDgenre("rock"), new SDgenre("b", true), new SDgenre("Jazz"), new SDgenre("a", true), new SDgenre("pop") };
+      List<SDgenre> genres = new List<SDgenre> { new SDgenre("rock"), new SDgenre("b", true), new SDgenre("Soul"), new SDgenre("a", true), new SDgenre("pop") };
       SDutils.SortBy(ref genres, SDutils.SortMethod.name, false);
-      Assert.Equal(new[] { "b", "a", "rock", "pop", "Jazz" }, genres.Select(g => g.GenreName));
+      Assert.Equal(new[] { "b", "a", "Soul", "rock", "pop" }, genres.Select(g => g.GenreName));
     }
   }
 }
