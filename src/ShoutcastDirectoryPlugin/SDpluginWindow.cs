@@ -108,7 +108,7 @@ namespace ShoutcastDirectoryPlugin
 
     protected override void OnPageLoad()
     {
-      GUIPropertyManager.SetProperty("#currentmodule", CMultiLanguage.ShoutcastDir);
+      SetView(SDutils.PluginState.showingGenres, CMultiLanguage.ShoutcastDir);
       btnGenres.Label = CMultiLanguage.Genres;
       btnSort.Label = SortLabels()[(int)m_SortMethod];
       btnSearch.Label = CMultiLanguage.SearchButton;
