@@ -103,12 +103,12 @@ namespace ShoutcastDirectoryPlugin
         
         /// <summary>
         /// Runs when a data download finishes. The result is stored before ExecuteHandlingTarget
-        /// runs, so subclasses can read TargetBuffer there. A cancelled transfer leaves the
-        /// previous buffer in place.
+        /// runs, so subclasses can read TargetBuffer there. A cancelled or failed transfer leaves
+        /// the previous buffer in place.
         /// </summary>
         private void DownloadDataCompletedCompleted(object sender, DownloadDataCompletedEventArgs args)
         {
-            if(false == args.Cancelled)
+            if((false == args.Cancelled) && (null == args.Error))
             {
                 m_TargetBuffer = args.Result;
                 ExecuteHandlingTarget();
@@ -120,12 +120,12 @@ namespace ShoutcastDirectoryPlugin
         }
 
         /// <summary>
-        /// Runs when a file download finishes. The file already sits at TargetFile. A cancelled
-        /// transfer skips handling, so a partly written file is not parsed.
+        /// Runs when a file download finishes. The file already sits at TargetFile. A cancelled or
+        /// failed transfer skips handling, so a partly written or missing file is not parsed.
         /// </summary>
         private void DownloadFileCompletedCompleted(object sender, AsyncCompletedEventArgs args)
         {
-            if(false == args.Cancelled)
+            if((false == args.Cancelled) && (null == args.Error))
             {
                 ExecuteHandlingTarget();
             }
@@ -147,12 +147,17 @@ namespace ShoutcastDirectoryPlugin
                 return false;
             }
 
-            // The old transfer is cancelled before the new one starts, so only the newest request
-            // reaches ExecuteHandlingTarget.
+            // The old transfer is cancelled and has ended before the new one starts, so only the
+            // newest request reaches ExecuteHandlingTarget.
             if(true == m_IsDownloading)
             {
                 // stop any ongoing download and switch to download the new one
                 m_WebClient.CancelAsync();
+                // the client takes no new request until the completion handler of the old one ran
+                while (m_IsDownloading)
+                {
+                    GUIWindowManager.Process();
+                }
             }
 
             try
@@ -273,11 +278,11 @@ namespace ShoutcastDirectoryPlugin
 
         protected override void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            // Shows a wait cursor and keeps the GUI message loop running until the completion
-            // handler clears IsDownloading.
+            // Shows a wait cursor and runs the GUI message loop once for each progress event while
+            // the download lasts.
             using (new WaitCursor())
             {
-                while (IsDownloading)
+                if (IsDownloading)
                 {
                     GUIWindowManager.Process();
                 }
@@ -463,7 +468,7 @@ namespace ShoutcastDirectoryPlugin
             // labelSearch
             // 
             this.labelSearch.AutoSize = true;
-            this.labelSearch.Location = new System.Drawing.Point(12, 293);
+            this.labelSearch.Location = new System.Drawing.Point(12, 283);
             this.labelSearch.Name = "labelSearch";
             this.labelSearch.Size = new System.Drawing.Size(324, 13);
             this.labelSearch.TabIndex = 6;
@@ -472,7 +477,7 @@ namespace ShoutcastDirectoryPlugin
             // 
             // textBoxSearch
             // 
-            this.textBoxSearch.Location = new System.Drawing.Point(12, 293);
+            this.textBoxSearch.Location = new System.Drawing.Point(12, 303);
             this.textBoxSearch.Name = "textBoxSearch";
             this.textBoxSearch.Size = new System.Drawing.Size(569, 20);
             this.textBoxSearch.TabIndex = 5;
@@ -750,7 +755,7 @@ namespace ShoutcastDirectoryPlugin
         {
             using (new WaitCursor())
             {
-                while (IsDownloading)
+                if (IsDownloading)
                 {
                     GUIWindowManager.Process();
                 }
@@ -759,7 +764,7 @@ namespace ShoutcastDirectoryPlugin
 
         public override bool Equals(object obj)
         {
-            return (this == (SDstation)obj);
+            return ((obj is SDstation) && (this == (SDstation)obj));
         }
 
         /// <summary>
@@ -897,36 +902,34 @@ namespace ShoutcastDirectoryPlugin
         }
 
         /// <summary>
-        /// Adds the hash codes of all text fields. Every field must be non-null, otherwise this
-        /// throws.
+        /// Stations are equal by station id, so the hash code is the id's alone. The id must be
+        /// non-null, otherwise this throws.
         /// </summary>
         public override int GetHashCode()
         {
             int def = 0;
          
-            def += m_StationName.GetHashCode();
             def += m_StationId.GetHashCode();
-            def += m_StationBitrate.GetHashCode();
-            def += m_MetaInfo.GetHashCode();
-            def += m_Genre.GetHashCode();
-            def += m_Listeners.GetHashCode();
-            def += m_Track.GetHashCode();
 
             return def;
         }
 
         /// <summary>
         /// Stations compare equal by station id only. Name, bitrate and the other fields are
-        /// ignored.
+        /// ignored. Null equals only null.
         /// </summary>
         public static bool operator ==(SDstation stationA, SDstation stationB)
         {
+            if ((null == (object)stationA) || (null == (object)stationB))
+            {
+                return ((object)stationA == (object)stationB);
+            }
             return ((stationA.StationId == stationB.StationId) ? true : false);
         }
 
         public static bool operator !=(SDstation stationA, SDstation stationB)
         {
-            return ((stationA.StationId != stationB.StationId) ? true : false);
+            return !(stationA == stationB);
         }
 
         /// <summary>
@@ -940,10 +943,8 @@ namespace ShoutcastDirectoryPlugin
             {
                 try
                 {
-                    // Set before the graph is built so IsRecording reports true while the playlist
-                    // is still downloading. ExecuteRecord later corrects it to the graph result.
-                    this.m_Recording = true;
-
+                    // IsRecording reports true while the playlist for the recording is still
+                    // downloading. ExecuteRecord sets the flag to the graph result.
                     if (null == m_RecordGraph)
                     {
                         this.m_RecordGraph = new SDgraphBuilder();
@@ -972,8 +973,8 @@ namespace ShoutcastDirectoryPlugin
         }
 
         /// <summary>
-        /// Clears the flag even when no graph exists, so IsRecording is false afterwards in every
-        /// case.
+        /// Clears the flag even when no graph exists, so IsRecording is false afterwards unless the
+        /// playlist for a recording is still downloading.
         /// </summary>
         public void StopRecording()
         {
@@ -1002,7 +1003,7 @@ namespace ShoutcastDirectoryPlugin
 
         public bool IsRecording
         {
-            get { return this.m_Recording; }
+            get { return this.m_Recording || ((StationDownloadMode.recording == mode) && IsDownloading); }
         }
 
         [XmlAttribute("lc")]

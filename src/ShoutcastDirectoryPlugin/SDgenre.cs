@@ -27,12 +27,14 @@ namespace ShoutcastDirectoryPlugin
     {
       m_GenreName = aGenre.m_GenreName;
       m_StationList = new List<SDstation>();
-      TargetFile = Config.GetFolder(Config.Dir.Config) + @"\stations.xml";
+      // the copy downloads to the genre's own file, as its name gives it
+      TargetFile = aGenre.TargetFile;
       // The first allocation is replaced at once by a copy of the source list. The station objects
-      // themselves are shared, not copied.
-      m_StationList = new List<SDstation>(aGenre.StationList);
+      // themselves are shared, not copied. The field is read, so the source's timer keeps running.
+      m_StationList = new List<SDstation>(aGenre.m_StationList);
       LastUrl = aGenre.LastUrl;
       IsSearch = aGenre.IsSearch;
+      m_SearchNr = aGenre.m_SearchNr;
       // One hour in milliseconds: 1*60*60*1000 = 3,600,000.
       m_ReloadTimer = new System.Timers.Timer(1 * 60 * 60 * 1000);
       InitTimer();
@@ -144,14 +146,14 @@ namespace ShoutcastDirectoryPlugin
     }
 
     /// <summary>
-    /// Spins the UI message loop until the download ends, so the UI stays responsive but this
-    /// handler does not return until then.
+    /// Runs the UI message loop once for each progress event while the download lasts, so the UI
+    /// stays responsive and the handler returns at once.
     /// </summary>
     protected override void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
     {
       using (new MediaPortal.GUI.Library.WaitCursor())
       {
-        while (IsDownloading== true)
+        if (IsDownloading== true)
         {
           MediaPortal.GUI.Library.GUIWindowManager.Process();
         }

@@ -48,8 +48,8 @@ namespace ShoutcastDirectoryPlugin
     }
 
     /// <summary>
-    /// Every attribute listed must be present. One missing attribute throws on Trim and stops
-    /// parsing there, dropping that station and all after it.
+    /// A missing attribute gives null, as in the favourites file, so the station and all after it
+    /// are kept.
     /// </summary>
     static public List<SDstation> ParseForStations(string aFilename)
     {
@@ -71,13 +71,13 @@ namespace ShoutcastDirectoryPlugin
             && (aReader.Name == m_StationElementName))
           {
             station = new SDstation();
-            station.StationName = aReader.GetAttribute("name").Trim();
-            station.MetaInfo = aReader.GetAttribute("mt").Trim();
-            station.StationId = aReader.GetAttribute("id").Trim();
-            station.Bitrate = aReader.GetAttribute("br").Trim();
-            station.Genre = aReader.GetAttribute("genre").Trim();
-            station.Track = aReader.GetAttribute("ct").Trim();
-            station.Listeners = aReader.GetAttribute("lc").Trim();
+            station.StationName = aReader.GetAttribute("name")?.Trim();
+            station.MetaInfo = aReader.GetAttribute("mt")?.Trim();
+            station.StationId = aReader.GetAttribute("id")?.Trim();
+            station.Bitrate = aReader.GetAttribute("br")?.Trim();
+            station.Genre = aReader.GetAttribute("genre")?.Trim();
+            station.Track = aReader.GetAttribute("ct")?.Trim();
+            station.Listeners = aReader.GetAttribute("lc")?.Trim();
             stationList.Add(station);
           }
         }

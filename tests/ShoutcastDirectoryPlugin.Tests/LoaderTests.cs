@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using MediaPortal.Player;
 using Xunit;
@@ -5,7 +8,8 @@ using Xunit;
 namespace ShoutcastDirectoryPlugin.Tests
 {
   /// <summary>
-  /// The loaders against the directory server: what they send, and a request the server refuses.
+  /// The loaders against the directory server: what they send, a request the server refuses, and a
+  /// request made while another is still running.
   /// </summary>
   public class LoaderTests
   {
@@ -39,6 +43,35 @@ namespace ShoutcastDirectoryPlugin.Tests
       genre.ExecuteLastDownload();
       Wait(genre);
       Assert.Matches(@"^(Opera|Lynx|iCab|Mozilla/[45]\.0) (\[[a-z]+\] )?\(", TestHost.Server.LastUserAgent);
+    }
+
+    [Fact]
+    public void ANewDownloadTakesOverFromOneStillRunning()
+    {
+      // the first request goes to a listener that never answers
+      TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+      silent.Start();
+      string server = SDconfiguration.BaseAddress;
+      SDconfiguration.BaseAddress = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/sbin/";
+      SDgenre genre = new SDgenre("Jazz");
+      genre.DownloadStations();
+      SDconfiguration.BaseAddress = server;
+      genre.DownloadSearchStations("smooth");
+      Wait(genre);
+      silent.Stop();
+      Assert.Equal(new[] { "Smooth Night Jazz", "Indie Rock Radio" }, genre.StationList.Select(s => s.StationName));
+    }
+
+    [Fact]
+    public void AFailedDownloadKeepsTheStationsItHad()
+    {
+      SDgenre genre = new SDgenre("Jazz");
+      genre.DownloadStations();
+      Wait(genre);
+      SDconfiguration.GenreAppend = "missing.phtml?genre=";
+      genre.DownloadStations();
+      Wait(genre);
+      Assert.Equal(3, genre.StationList.Count);
     }
 
     [Fact]

@@ -84,8 +84,7 @@ namespace DirectShowLib.Utils
         }
         DsUtils.FreeAMMediaType(aMtType);
 
-        // Missing pins make this return without connecting and without an error. The failure then
-        // shows up when Run is called, or not at all.
+        // A missing pin makes this throw, and the catch below turns that into false.
         ConnectFilters2Pins(
           this.m_GraphBuilder, 
           this.m_SourceFilter, 
@@ -125,8 +124,8 @@ namespace DirectShowLib.Utils
         throw new ArgumentNullException("downFilter");
       }
 
-      // Pins are looked up by exact name. If either pin is missing, nothing is connected and no
-      // error is raised.
+      // Pins are looked up by exact name. If either pin is missing, nothing is connected and an
+      // ArgumentException is raised.
       IPin upPin = DsFindPin.ByName(upFilter, sourcePinName);
       if (upPin != null)
       {
@@ -150,18 +149,30 @@ namespace DirectShowLib.Utils
             Marshal.ReleaseComObject(downPin);
           }
         }
+        else
+        {
+          Marshal.ReleaseComObject(upPin);
+          throw new ArgumentException("no pin of that name", "destPinName");
+        }
+      }
+      else
+      {
+        throw new ArgumentException("no pin of that name", "sourcePinName");
       }
     
     }
 
     /// <summary>
-    /// Stops the graph, removes and releases every filter, then replaces the graph, so the object
-    /// can be reused. The finalizer also calls this.
+    /// Stops the graph, removes and releases every filter, the two held here too, then replaces
+    /// the graph, so the object can be reused.
     /// </summary>
     private void Decompose()
     {
       (m_GraphBuilder as IMediaControl).Stop();
       RemoveAllFilters(m_GraphBuilder);
+      if (m_SourceFilter != null) Marshal.ReleaseComObject(m_SourceFilter);
+      if (m_DestFilter != null) Marshal.ReleaseComObject(m_DestFilter);
+      m_SourceFilter = m_DestFilter = null;
       Marshal.ReleaseComObject(m_GraphBuilder);
       m_GraphBuilder = (IFilterGraph2) new FilterGraph();
     }
@@ -208,7 +219,11 @@ namespace DirectShowLib.Utils
 
     ~SDgraphBuilder()
     {
-      Decompose();
+      // Only the graph held is let go: no graph is stopped or made on the finalizer thread.
+      if (m_GraphBuilder != null)
+      {
+        Marshal.ReleaseComObject(m_GraphBuilder);
+      }
     }
 
     #endregion
