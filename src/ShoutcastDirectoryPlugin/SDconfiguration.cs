@@ -19,7 +19,7 @@ namespace ShoutcastDirectoryPlugin
     /// </summary>
     static private string m_BaseAddress = @"http://yp.shoutcast.com/sbin/";
     static private string m_ConfigFile = String.Format(@"{0}\{1}", Config.GetFolder(Config.Dir.Config), "shoutcastdir.xml");
-    static private string m_FavSationsFile = String.Format(@"{0}\{1}", Config.GetFolder(Config.Dir.Config), "shoutcastfav.xml");
+    static private string m_FavStationsFile = String.Format(@"{0}\{1}", Config.GetFolder(Config.Dir.Config), "shoutcastfav.xml");
     // regular appends, all starting with 'newxml.phtml'
     static private string m_GenreAppend = @"newxml.phtml?genre=";
     static private string m_NewXmlAppend = @"newxml.phtml";
@@ -264,13 +264,13 @@ namespace ShoutcastDirectoryPlugin
     /// </summary>
     static public bool loadFavStations()
     {
-      if (File.Exists(m_FavSationsFile))
+      if (File.Exists(m_FavStationsFile))
       {
         m_FavoritesList = new List<SDstation>();
         XmlTextReader aReader = null;
         try
         {
-          aReader = new XmlTextReader(m_FavSationsFile);
+          aReader = new XmlTextReader(m_FavStationsFile);
           // A null resolver stops external entities and DTDs from being fetched while reading.
           aReader.XmlResolver = null;
         }
@@ -371,7 +371,7 @@ namespace ShoutcastDirectoryPlugin
       try
       {
         // The file is overwritten in place, so a failure partway leaves a truncated file.
-        aWriter = new XmlTextWriter(m_FavSationsFile, Encoding.UTF8);
+        aWriter = new XmlTextWriter(m_FavStationsFile, Encoding.UTF8);
       }
       catch
       {
