@@ -52,8 +52,8 @@ namespace ShoutcastDirectoryPlugin
                 // Header setup and handler wiring are guarded so that a failure is logged and the
                 // loader is still constructed.
                 m_WebClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
-                m_WebClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(DownloadDataCompletedCompleted);
-                m_WebClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompletedCompleted);
+                m_WebClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(DownloadDataCompleted);
+                m_WebClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompleted);
                 m_WebClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChanged);
             }
             catch(Exception be)
@@ -106,7 +106,7 @@ namespace ShoutcastDirectoryPlugin
         /// runs, so subclasses can read TargetBuffer there. A cancelled or failed transfer leaves
         /// the previous buffer in place.
         /// </summary>
-        private void DownloadDataCompletedCompleted(object sender, DownloadDataCompletedEventArgs args)
+        private void DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs args)
         {
             if((false == args.Cancelled) && (null == args.Error))
             {
@@ -123,7 +123,7 @@ namespace ShoutcastDirectoryPlugin
         /// Runs when a file download finishes. The file already sits at TargetFile. A cancelled or
         /// failed transfer skips handling, so a partly written or missing file is not parsed.
         /// </summary>
-        private void DownloadFileCompletedCompleted(object sender, AsyncCompletedEventArgs args)
+        private void DownloadFileCompleted(object sender, AsyncCompletedEventArgs args)
         {
             if((false == args.Cancelled) && (null == args.Error))
             {
