@@ -664,7 +664,7 @@ namespace ShoutcastDirectoryPlugin
 
         // member section
         private string m_Genre      = "";
-        private string m_LastUrl    = "";
+        private string m_StreamUrl  = "";
         private string m_Listeners  = "";
         private string m_MetaInfo   = "";
         private SDgraphBuilder m_RecordGraph;
@@ -769,7 +769,7 @@ namespace ShoutcastDirectoryPlugin
 
         /// <summary>
         /// Handles a finished playlist download. Only the first playlist entry is used, and its
-        /// address is kept in m_LastUrl so a later recording can skip the download.
+        /// address is kept in m_StreamUrl so a later recording can skip the download.
         /// </summary>
         protected override bool ExecuteHandlingTarget()
         {
@@ -799,8 +799,8 @@ namespace ShoutcastDirectoryPlugin
                                 {
                                     PlayListItem item = playlist[0];
                                     // Stored before playing or recording, because ExecuteRecord
-                                    // reads m_LastUrl.
-                                    m_LastUrl = item.FileName;
+                                    // reads m_StreamUrl.
+                                    m_StreamUrl = item.FileName;
                                     switch (mode)
                                     {
                                         case StationDownloadMode.playing:
@@ -891,7 +891,7 @@ namespace ShoutcastDirectoryPlugin
 
             // m_RecordGraph must already exist here. StartRecording creates it before calling this
             // method.
-            if (m_RecordGraph.BuildRecordGraph(m_LastUrl, testname))
+            if (m_RecordGraph.BuildRecordGraph(m_StreamUrl, testname))
             {
                 m_Recording = true;
             }
@@ -950,7 +950,7 @@ namespace ShoutcastDirectoryPlugin
                         this.m_RecordGraph = new SDgraphBuilder();
                     }
 
-                    if (m_LastUrl != "")
+                    if (m_StreamUrl != "")
                     {
                         ExecuteRecord();
                     }
