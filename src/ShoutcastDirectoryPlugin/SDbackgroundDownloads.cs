@@ -907,11 +907,7 @@ namespace ShoutcastDirectoryPlugin
         /// </summary>
         public override int GetHashCode()
         {
-            int def = 0;
-         
-            def += m_StationId.GetHashCode();
-
-            return def;
+            return m_StationId.GetHashCode();
         }
 
         /// <summary>
@@ -924,7 +920,7 @@ namespace ShoutcastDirectoryPlugin
             {
                 return ((object)stationA == (object)stationB);
             }
-            return ((stationA.StationId == stationB.StationId) ? true : false);
+            return (stationA.StationId == stationB.StationId);
         }
 
         public static bool operator !=(SDstation stationA, SDstation stationB)

@@ -120,7 +120,7 @@ namespace ShoutcastDirectoryPlugin
     static public string GenresXmlUrl()
     {
       // A plain concatenation, so BaseAddress must end with a slash, as the defaults do.
-      return @m_BaseAddress + @m_NewXmlAppend;
+      return m_BaseAddress + m_NewXmlAppend;
     }
 
     static public string GetUserAgent()
@@ -313,7 +313,7 @@ namespace ShoutcastDirectoryPlugin
 
     static public string PlaylistUrl(string aStationId)
     {
-      return @m_BaseAddress + @m_StreamAppend + aStationId;
+      return m_BaseAddress + m_StreamAppend + aStationId;
     }
 
     /// <summary>
@@ -412,12 +412,12 @@ namespace ShoutcastDirectoryPlugin
     static public string SearchXmlUrl(string aSearchString)
     {
       // The search text is appended without URL encoding.
-      return @m_BaseAddress + @m_SearchAppend + aSearchString;
+      return m_BaseAddress + m_SearchAppend + aSearchString;
     }
 
     static public string StationsXmlUrl(string aGenreName)
     {
-      return @m_BaseAddress + @m_GenreAppend + aGenreName;
+      return m_BaseAddress + m_GenreAppend + aGenreName;
     }
 
     static public bool WriteConfiguration()

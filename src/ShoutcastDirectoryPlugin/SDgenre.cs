@@ -26,11 +26,10 @@ namespace ShoutcastDirectoryPlugin
     public SDgenre(SDgenre aGenre)
     {
       m_GenreName = aGenre.m_GenreName;
-      m_StationList = new List<SDstation>();
       // the copy downloads to the genre's own file, as its name gives it
       TargetFile = aGenre.TargetFile;
-      // The first allocation is replaced at once by a copy of the source list. The station objects
-      // themselves are shared, not copied. The field is read, so the source's timer keeps running.
+      // A copy of the source list: the station objects themselves are shared, not copied. The field
+      // is read, so the source's timer keeps running.
       m_StationList = new List<SDstation>(aGenre.m_StationList);
       LastUrl = aGenre.LastUrl;
       IsSearch = aGenre.IsSearch;

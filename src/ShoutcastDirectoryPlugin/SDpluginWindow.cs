@@ -154,8 +154,7 @@ namespace ShoutcastDirectoryPlugin
       SDstation station = null == listView.SelectedListItem ? null : listView.SelectedListItem.MusicTag as SDstation;
       GUIDialogMenu dlg = new GUIDialogMenu();
       dlg.SetHeading(CMultiLanguage.ActionsTitle);
-      // SDstation's == compares station ids, so null is tested on the object
-      if (null != (object)station)
+      if (null != station)
       {
         dlg.Add(SDutils.PluginState.showingFavorites == m_State ? CMultiLanguage.RemoveFavorite : CMultiLanguage.AddFavorite);
         dlg.Add(station.IsRecording ? CMultiLanguage.StopRecording : CMultiLanguage.StartRecording);
