@@ -93,7 +93,7 @@ namespace ShoutcastDirectoryPlugin
             }
         }
 
-        // IDispose
+        // finalizer
         ~SDbackGroundLoader()
         {
             // Cancels any pending transfer when the loader is finalized, so no completion handler
@@ -318,11 +318,11 @@ namespace ShoutcastDirectoryPlugin
                     return false;
 
                 default:
-                    return false; // slient drop for now
+                    return false; // silent drop for now
             }
         }
 
-        // IDispose
+        // finalizer
         ~SDgenreListing()
         {
             // Cancels the playlist downloads of every genre still in the list when this listing is
@@ -854,7 +854,7 @@ namespace ShoutcastDirectoryPlugin
                     return false;
 
                 default:
-                    break; // slient drop for now
+                    break; // silent drop for now
             }
 
             return true;
