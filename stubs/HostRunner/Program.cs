@@ -10,6 +10,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 using MediaPortal.Configuration;
 using MediaPortal.GUI.Library;
@@ -26,6 +27,7 @@ namespace HostRunner
 
     public static void Run(Assembly aPlugin, string aSettingsFolder, bool aSetup)
     {
+      SynchronizationContext.SetSynchronizationContext(GUIWindowManager.Context);
       Config.SetFolder(Config.Dir.Config, Directory.CreateDirectory(aSettingsFolder).FullName);
       // the plug-in's own folder: CodeBase, as the assembly itself may run from a shadow copy
       string pluginFolder = Path.GetDirectoryName(new Uri(aPlugin.CodeBase).LocalPath);

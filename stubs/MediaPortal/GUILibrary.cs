@@ -3,6 +3,7 @@
 // fields; the host runner dispatches page load, clicks and context menus. There is no renderer:
 // controls only hold their texts, and Process() stands for one turn of the host's loop.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
@@ -30,9 +31,34 @@ namespace MediaPortal.GUI.Library
 
   public static class GUIWindowManager
   {
+    /// <summary>
+    /// The host's thread: a download started there reports its progress and completion back to it,
+    /// and Process runs those reports, as the host's message loop does.
+    /// </summary>
+    public static readonly SynchronizationContext Context = new HostContext();
+    private static readonly ConcurrentQueue<System.Action> m_Posted = new ConcurrentQueue<System.Action>();
+
     public static void Process()
     {
       Thread.Sleep(10);
+      System.Action posted;
+      while (m_Posted.TryDequeue(out posted))
+      {
+        posted();
+      }
+    }
+
+    private class HostContext : SynchronizationContext
+    {
+      public override void Post(SendOrPostCallback aCallback, object aState)
+      {
+        m_Posted.Enqueue(() => aCallback(aState));
+      }
+
+      public override SynchronizationContext CreateCopy()
+      {
+        return this;
+      }
     }
   }
 

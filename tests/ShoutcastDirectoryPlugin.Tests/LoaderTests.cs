@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using MediaPortal.GUI.Library;
 using MediaPortal.Player;
 using Xunit;
 
@@ -17,13 +18,14 @@ namespace ShoutcastDirectoryPlugin.Tests
     {
       TestHost.WriteSettings(false);
       SDconfiguration.ReadConfiguration();
+      SynchronizationContext.SetSynchronizationContext(GUIWindowManager.Context);
     }
 
     private static void Wait(SDbackGroundLoader aLoader)
     {
       while (aLoader.IsDownloading)
       {
-        Thread.Sleep(10);
+        GUIWindowManager.Process();
       }
     }
 
