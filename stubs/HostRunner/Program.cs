@@ -27,7 +27,6 @@ namespace HostRunner
 
     public static void Run(Assembly aPlugin, string aSettingsFolder, bool aSetup)
     {
-      SynchronizationContext.SetSynchronizationContext(GUIWindowManager.Context);
       Config.SetFolder(Config.Dir.Config, Directory.CreateDirectory(aSettingsFolder).FullName);
       // the plug-in's own folder: CodeBase, as the assembly itself may run from a shadow copy
       string pluginFolder = Path.GetDirectoryName(new Uri(aPlugin.CodeBase).LocalPath);
@@ -41,6 +40,7 @@ namespace HostRunner
         return;
       }
 
+      SynchronizationContext.SetSynchronizationContext(GUIWindowManager.Context);
       GUIWindow window = (GUIWindow)plugin;
       window.Init();
       string home, image, focus, picture;
